@@ -441,7 +441,7 @@ namespace MODBUS_8AI {
 
             // This overload expects msgBuf to start at the unit id, with no TCP header. No CRC is
             // checked.
-            if ((deviceAddr != msgBuf[0]) || (msgLen < 4)) //协议头不对
+            if ((deviceAddr != msgBuf[0]) || (msgLen < 3)) //协议头不对
                 return (1);
             if (msgBuf[1] > 0x80)
                 return (2);
