@@ -1,5 +1,3 @@
-using System;
-
 namespace MODBUS_8AI {
     /// <summary>
     /// Data conversion helpers for the Modbus frames.
