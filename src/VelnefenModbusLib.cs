@@ -470,7 +470,7 @@ namespace MODBUS_8AI {
             {
                 case 0x01:
                 case 0x02:
-                    int tempLen0 = (int)(msgBuf[8]);
+                    int tempLen0 = msgBuf[8];
                     int MsgLen = msgBuf[4];
                     MsgLen = (MsgLen << 8) + msgBuf[5];
                     // The header length must equal unit id + function + count byte + data, i.e. 3
@@ -513,7 +513,7 @@ namespace MODBUS_8AI {
                 case 0x03:
                 case 0x04:
                 case 40:
-                    int tempLen2 = (int)(msgBuf[8]);
+                    int tempLen2 = msgBuf[8];
                     int MsgLen2 = msgBuf[4];
                     MsgLen2 = (MsgLen2 << 8) + msgBuf[5];
                     if (MsgLen2 != (3 + tempLen2)) return;
@@ -584,7 +584,7 @@ namespace MODBUS_8AI {
             {
                 case 0x01:
                 case 0x02:
-                    int tempLen0 = (int)(msgBuf[2]);
+                    int tempLen0 = msgBuf[2];
                     // The data must end before the CRC. For example, a count of 4 needs msgLen of
                     // at least 9.
                     if ((3 + tempLen0) > (msgLen - 2)) return;
@@ -617,7 +617,7 @@ namespace MODBUS_8AI {
                 case 0x03:
                 case 0x04:
                 case 40:	//ATCA命令
-                    int tempLen2 = (int)(msgBuf[2]);
+                    int tempLen2 = msgBuf[2];
                     if ((3 + tempLen2) > (msgLen - 2)) return;
                     int tempLen1 = tempLen2;
                     //数据数组分配
