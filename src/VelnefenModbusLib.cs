@@ -403,7 +403,6 @@ namespace MODBUS_8AI {
         {
             // Return codes: 0 ok, 1 wrong address or fewer than 4 bytes, 2 exception reply, 3 CRC
             // mismatch, 4 unexpected function code.
-            int retVal = 0; //数据正确
             //协议头不对
             if ((deviceAddr != msgBuf[0]) || (msgLen < 4))
                 return (1);
@@ -426,7 +425,7 @@ namespace MODBUS_8AI {
                 if ((msgBuf[1] != 0x41) && (msgBuf[1] != 0x42) && (msgBuf[1] != 0x43))
                     return (4);
             }
-            return (retVal);
+            return (0);
         }
 
         /// <summary>
@@ -519,19 +518,18 @@ namespace MODBUS_8AI {
                     if (MsgLen2 != (3 + tempLen2)) return;
                     if (msgLen < (9 + tempLen2)) return;
                     
-                    int tempLen1 = tempLen2;
                     //动态分配内存
-                    byte[] ggReadBuf = new byte[tempLen1];
+                    byte[] ggReadBuf = new byte[tempLen2];
                     //读取数据
-                    for (int i = 0; i < (tempLen1); i++)
+                    for (int i = 0; i < tempLen2; i++)
                     {
                         // Register bytes are passed on unchanged, as big-endian pairs. The
                         // listener combines them.
                         ggReadBuf[i] = msgBuf[9 + i];
                     }
-                    if (msgBuf[7] == 0x03) mMDTCP_EventCallback(3, ggReadBuf, tempLen1);
-                    else if (msgBuf[7] == 0x04) mMDTCP_EventCallback(4, ggReadBuf, tempLen1);
-                    else if (msgBuf[7] == 40) mMDTCP_EventCallback(40, ggReadBuf, tempLen1);
+                    if (msgBuf[7] == 0x03) mMDTCP_EventCallback(3, ggReadBuf, tempLen2);
+                    else if (msgBuf[7] == 0x04) mMDTCP_EventCallback(4, ggReadBuf, tempLen2);
+                    else if (msgBuf[7] == 40) mMDTCP_EventCallback(40, ggReadBuf, tempLen2);
                     break;
                 case 0x05:
                 case 0x0F:
@@ -619,18 +617,17 @@ namespace MODBUS_8AI {
                 case 40:	//ATCA命令
                     int tempLen2 = msgBuf[2];
                     if ((3 + tempLen2) > (msgLen - 2)) return;
-                    int tempLen1 = tempLen2;
                     //数据数组分配
-                    byte[] ggReadBuf = new byte[tempLen1];
-                    for (int i = 0; i < (tempLen1); i++)
+                    byte[] ggReadBuf = new byte[tempLen2];
+                    for (int i = 0; i < tempLen2; i++)
                     {
                         // Data starts at offset 3, after address, function and count. The CRC
                         // bytes are not copied.
                         ggReadBuf[i] = msgBuf[3 + i];
                     }
-                    if (msgBuf[1] == 0x03) mMDRTU_EventCallback(3, ggReadBuf, tempLen1);
-                    else if (msgBuf[1] == 0x04) mMDRTU_EventCallback(4, ggReadBuf, tempLen1);
-                    else if (msgBuf[1] == 40) mMDRTU_EventCallback(40, ggReadBuf, tempLen1);
+                    if (msgBuf[1] == 0x03) mMDRTU_EventCallback(3, ggReadBuf, tempLen2);
+                    else if (msgBuf[1] == 0x04) mMDRTU_EventCallback(4, ggReadBuf, tempLen2);
+                    else if (msgBuf[1] == 40) mMDRTU_EventCallback(40, ggReadBuf, tempLen2);
                     break;
                 case 0x05:
                 case 0x0F:
