@@ -412,10 +412,10 @@ namespace MODBUS_8AI {
             //Crc校验错误
             int crc = MY_DataChange.CRCCalc(msgBuf, msgLen - 2);
             //rtu协议的crc 最后的高 8 位是前低8位 crc
-            int rich_crc = msgBuf[msgLen - 1];//取出前8位
-            rich_crc <<= 8; //在前面补 8位 0 高8位
-            rich_crc += msgBuf[msgLen - 2]; //获取后八位
-            if (crc != rich_crc)
+            int recvCrc = msgBuf[msgLen - 1];//取出前8位
+            recvCrc <<= 8; //在前面补 8位 0 高8位
+            recvCrc += msgBuf[msgLen - 2]; //获取后八位
+            if (crc != recvCrc)
                 return (3);
             //读取数据
             if (msgBuf[1] > 0x04)
@@ -573,10 +573,10 @@ namespace MODBUS_8AI {
             // dropped with no event.
             int crc = MY_DataChange.CRCCalc(msgBuf, msgLen - 2);
             //rtu协议的crc 最后的高 8 位是前低8位 crc
-            int rich_crc = msgBuf[msgLen - 1];//取出前8位
-            rich_crc <<= 8; //在前面补 8位 0 高8位
-            rich_crc += msgBuf[msgLen - 2]; //获取后八位
-            if (crc != rich_crc)//校验码CRC值比较
+            int recvCrc = msgBuf[msgLen - 1];//取出前8位
+            recvCrc <<= 8; //在前面补 8位 0 高8位
+            recvCrc += msgBuf[msgLen - 2]; //获取后八位
+            if (crc != recvCrc)//校验码CRC值比较
                 return;
             switch (msgBuf[1])
             {
