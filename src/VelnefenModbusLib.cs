@@ -470,11 +470,11 @@ namespace MODBUS_8AI {
                 case 0x01:
                 case 0x02:
                     int tempLen0 = msgBuf[8];
-                    int MsgLen = msgBuf[4];
-                    MsgLen = (MsgLen << 8) + msgBuf[5];
+                    int bitHeaderLen = msgBuf[4];
+                    bitHeaderLen = (bitHeaderLen << 8) + msgBuf[5];
                     // The header length must equal unit id + function + count byte + data, i.e. 3
                     // + count. For example, 4 registers give count 8 and length 11.
-                    if (MsgLen != (3 + tempLen0)) return;
+                    if (bitHeaderLen != (3 + tempLen0)) return;
                     // The buffer must actually hold all 9 + count bytes before the data is read.
                     if (msgLen < (9 + tempLen0)) return;
 
@@ -513,9 +513,9 @@ namespace MODBUS_8AI {
                 case 0x04:
                 case 40:
                     int tempLen2 = msgBuf[8];
-                    int MsgLen2 = msgBuf[4];
-                    MsgLen2 = (MsgLen2 << 8) + msgBuf[5];
-                    if (MsgLen2 != (3 + tempLen2)) return;
+                    int regHeaderLen = msgBuf[4];
+                    regHeaderLen = (regHeaderLen << 8) + msgBuf[5];
+                    if (regHeaderLen != (3 + tempLen2)) return;
                     if (msgLen < (9 + tempLen2)) return;
                     
                     //动态分配内存
