@@ -469,24 +469,24 @@ namespace MODBUS_8AI {
             {
                 case 0x01:
                 case 0x02:
-                    int tempLen0 = msgBuf[8];
+                    int bitByteCount = msgBuf[8];
                     int bitHeaderLen = msgBuf[4];
                     bitHeaderLen = (bitHeaderLen << 8) + msgBuf[5];
                     // The header length must equal unit id + function + count byte + data, i.e. 3
                     // + count. For example, 4 registers give count 8 and length 11.
-                    if (bitHeaderLen != (3 + tempLen0)) return;
+                    if (bitHeaderLen != (3 + bitByteCount)) return;
                     // The buffer must actually hold all 9 + count bytes before the data is read.
-                    if (msgLen < (9 + tempLen0)) return;
+                    if (msgLen < (9 + bitByteCount)) return;
 
                     // Each data byte expands into 8 flags, least significant bit first. A count of
                     // 2 therefore always yields 16 entries, even if fewer coils were requested.
-                    int tempLen = tempLen0 * 8;
+                    int bitCount = bitByteCount * 8;
                     //动态分配内存
-                    byte[] cbReadBuf = new byte[tempLen];
+                    byte[] cbReadBuf = new byte[bitCount];
                     //临时队列索引
                     int idexTg = 0;
                     //读取数据
-                    for (int i = 0; i < tempLen0; i++)
+                    for (int i = 0; i < bitByteCount; i++)
                     {
                         //临时操作值
                         int tempPtr = 1;
@@ -505,31 +505,31 @@ namespace MODBUS_8AI {
                     // The event reports 1 or 2 as the function. The array holds one 0/1 entry per
                     // bit.
                     if (msgBuf[7] == 0x01)
-                        mMDTCP_EventCallback(1, cbReadBuf, tempLen);
+                        mMDTCP_EventCallback(1, cbReadBuf, bitCount);
                     else
-                        mMDTCP_EventCallback(2, cbReadBuf, tempLen);
+                        mMDTCP_EventCallback(2, cbReadBuf, bitCount);
                     break;
                 case 0x03:
                 case 0x04:
                 case 40:
-                    int tempLen2 = msgBuf[8];
+                    int regByteCount = msgBuf[8];
                     int regHeaderLen = msgBuf[4];
                     regHeaderLen = (regHeaderLen << 8) + msgBuf[5];
-                    if (regHeaderLen != (3 + tempLen2)) return;
-                    if (msgLen < (9 + tempLen2)) return;
+                    if (regHeaderLen != (3 + regByteCount)) return;
+                    if (msgLen < (9 + regByteCount)) return;
                     
                     //动态分配内存
-                    byte[] ggReadBuf = new byte[tempLen2];
+                    byte[] ggReadBuf = new byte[regByteCount];
                     //读取数据
-                    for (int i = 0; i < tempLen2; i++)
+                    for (int i = 0; i < regByteCount; i++)
                     {
                         // Register bytes are passed on unchanged, as big-endian pairs. The
                         // listener combines them.
                         ggReadBuf[i] = msgBuf[9 + i];
                     }
-                    if (msgBuf[7] == 0x03) mMDTCP_EventCallback(3, ggReadBuf, tempLen2);
-                    else if (msgBuf[7] == 0x04) mMDTCP_EventCallback(4, ggReadBuf, tempLen2);
-                    else if (msgBuf[7] == 40) mMDTCP_EventCallback(40, ggReadBuf, tempLen2);
+                    if (msgBuf[7] == 0x03) mMDTCP_EventCallback(3, ggReadBuf, regByteCount);
+                    else if (msgBuf[7] == 0x04) mMDTCP_EventCallback(4, ggReadBuf, regByteCount);
+                    else if (msgBuf[7] == 40) mMDTCP_EventCallback(40, ggReadBuf, regByteCount);
                     break;
                 case 0x05:
                 case 0x0F:
@@ -582,18 +582,18 @@ namespace MODBUS_8AI {
             {
                 case 0x01:
                 case 0x02:
-                    int tempLen0 = msgBuf[2];
+                    int bitByteCount = msgBuf[2];
                     // The data must end before the CRC. For example, a count of 4 needs msgLen of
                     // at least 9.
-                    if ((3 + tempLen0) > (msgLen - 2)) return;
-                    int tempLen = tempLen0 * 8;
+                    if ((3 + bitByteCount) > (msgLen - 2)) return;
+                    int bitCount = bitByteCount * 8;
                     //新建数组
-                    byte[] cbReadBuf = new byte[tempLen];
+                    byte[] cbReadBuf = new byte[bitCount];
                     //索引处理
                     int idexTg = 0;
                     // Bits are expanded least significant first, 8 entries per byte, as in the TCP
                     // path.
-                    for (int i = 0; i < tempLen0; i++)
+                    for (int i = 0; i < bitByteCount; i++)
                     {
                         int tempPtr = 1;			//临时操作值
                         UInt32 tempIO = msgBuf[3 + i];	//temp移位操作
@@ -608,26 +608,26 @@ namespace MODBUS_8AI {
                         }
                     }
                     if (msgBuf[1] == 0x01)
-                        mMDRTU_EventCallback(1, cbReadBuf, tempLen);
+                        mMDRTU_EventCallback(1, cbReadBuf, bitCount);
                     else
-                        mMDRTU_EventCallback(2, cbReadBuf, tempLen);
+                        mMDRTU_EventCallback(2, cbReadBuf, bitCount);
                     break;
                 case 0x03:
                 case 0x04:
                 case 40:	//ATCA命令
-                    int tempLen2 = msgBuf[2];
-                    if ((3 + tempLen2) > (msgLen - 2)) return;
+                    int regByteCount = msgBuf[2];
+                    if ((3 + regByteCount) > (msgLen - 2)) return;
                     //数据数组分配
-                    byte[] ggReadBuf = new byte[tempLen2];
-                    for (int i = 0; i < tempLen2; i++)
+                    byte[] ggReadBuf = new byte[regByteCount];
+                    for (int i = 0; i < regByteCount; i++)
                     {
                         // Data starts at offset 3, after address, function and count. The CRC
                         // bytes are not copied.
                         ggReadBuf[i] = msgBuf[3 + i];
                     }
-                    if (msgBuf[1] == 0x03) mMDRTU_EventCallback(3, ggReadBuf, tempLen2);
-                    else if (msgBuf[1] == 0x04) mMDRTU_EventCallback(4, ggReadBuf, tempLen2);
-                    else if (msgBuf[1] == 40) mMDRTU_EventCallback(40, ggReadBuf, tempLen2);
+                    if (msgBuf[1] == 0x03) mMDRTU_EventCallback(3, ggReadBuf, regByteCount);
+                    else if (msgBuf[1] == 0x04) mMDRTU_EventCallback(4, ggReadBuf, regByteCount);
+                    else if (msgBuf[1] == 40) mMDRTU_EventCallback(40, ggReadBuf, regByteCount);
                     break;
                 case 0x05:
                 case 0x0F:
