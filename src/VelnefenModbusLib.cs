@@ -482,32 +482,32 @@ namespace MODBUS_8AI {
                     // 2 therefore always yields 16 entries, even if fewer coils were requested.
                     int bitCount = bitByteCount * 8;
                     //动态分配内存
-                    byte[] cbReadBuf = new byte[bitCount];
+                    byte[] bitReadBuf = new byte[bitCount];
                     //临时队列索引
-                    int idexTg = 0;
+                    int bitIndex = 0;
                     //读取数据
                     for (int i = 0; i < bitByteCount; i++)
                     {
                         //临时操作值
-                        int tempPtr = 1;
+                        int bitMask = 1;
                         //temp移位操作
                         UInt32 tempIO = msgBuf[9 + i];
                         //临时数组分配
                         for (int j = 0; j < 8; j++)
                         {
-                            if ((tempPtr & tempIO) > 0)//与或处理
-                                cbReadBuf[idexTg++] = 1;
+                            if ((bitMask & tempIO) > 0)//与或处理
+                                bitReadBuf[bitIndex++] = 1;
                             else
-                                cbReadBuf[idexTg++] = 0;
-                            tempPtr <<= 1;	//移位操作
+                                bitReadBuf[bitIndex++] = 0;
+                            bitMask <<= 1;	//移位操作
                         }
                     }
                     // The event reports 1 or 2 as the function. The array holds one 0/1 entry per
                     // bit.
                     if (msgBuf[7] == 0x01)
-                        mMDTCP_EventCallback(1, cbReadBuf, bitCount);
+                        mMDTCP_EventCallback(1, bitReadBuf, bitCount);
                     else
-                        mMDTCP_EventCallback(2, cbReadBuf, bitCount);
+                        mMDTCP_EventCallback(2, bitReadBuf, bitCount);
                     break;
                 case 0x03:
                 case 0x04:
@@ -519,17 +519,17 @@ namespace MODBUS_8AI {
                     if (msgLen < (9 + regByteCount)) return;
                     
                     //动态分配内存
-                    byte[] ggReadBuf = new byte[regByteCount];
+                    byte[] regReadBuf = new byte[regByteCount];
                     //读取数据
                     for (int i = 0; i < regByteCount; i++)
                     {
                         // Register bytes are passed on unchanged, as big-endian pairs. The
                         // listener combines them.
-                        ggReadBuf[i] = msgBuf[9 + i];
+                        regReadBuf[i] = msgBuf[9 + i];
                     }
-                    if (msgBuf[7] == 0x03) mMDTCP_EventCallback(3, ggReadBuf, regByteCount);
-                    else if (msgBuf[7] == 0x04) mMDTCP_EventCallback(4, ggReadBuf, regByteCount);
-                    else if (msgBuf[7] == 40) mMDTCP_EventCallback(40, ggReadBuf, regByteCount);
+                    if (msgBuf[7] == 0x03) mMDTCP_EventCallback(3, regReadBuf, regByteCount);
+                    else if (msgBuf[7] == 0x04) mMDTCP_EventCallback(4, regReadBuf, regByteCount);
+                    else if (msgBuf[7] == 40) mMDTCP_EventCallback(40, regReadBuf, regByteCount);
                     break;
                 case 0x05:
                 case 0x0F:
@@ -588,29 +588,29 @@ namespace MODBUS_8AI {
                     if ((3 + bitByteCount) > (msgLen - 2)) return;
                     int bitCount = bitByteCount * 8;
                     //新建数组
-                    byte[] cbReadBuf = new byte[bitCount];
+                    byte[] bitReadBuf = new byte[bitCount];
                     //索引处理
-                    int idexTg = 0;
+                    int bitIndex = 0;
                     // Bits are expanded least significant first, 8 entries per byte, as in the TCP
                     // path.
                     for (int i = 0; i < bitByteCount; i++)
                     {
-                        int tempPtr = 1;			//临时操作值
+                        int bitMask = 1;			//临时操作值
                         UInt32 tempIO = msgBuf[3 + i];	//temp移位操作
                         //数据数组分配
                         for (int j = 0; j < 8; j++)
                         {
-                            if ((tempPtr & tempIO) > 0)
-                                cbReadBuf[idexTg++] = 1;
+                            if ((bitMask & tempIO) > 0)
+                                bitReadBuf[bitIndex++] = 1;
                             else
-                                cbReadBuf[idexTg++] = 0;
-                            tempPtr <<= 1;	//移位操作
+                                bitReadBuf[bitIndex++] = 0;
+                            bitMask <<= 1;	//移位操作
                         }
                     }
                     if (msgBuf[1] == 0x01)
-                        mMDRTU_EventCallback(1, cbReadBuf, bitCount);
+                        mMDRTU_EventCallback(1, bitReadBuf, bitCount);
                     else
-                        mMDRTU_EventCallback(2, cbReadBuf, bitCount);
+                        mMDRTU_EventCallback(2, bitReadBuf, bitCount);
                     break;
                 case 0x03:
                 case 0x04:
@@ -618,16 +618,16 @@ namespace MODBUS_8AI {
                     int regByteCount = msgBuf[2];
                     if ((3 + regByteCount) > (msgLen - 2)) return;
                     //数据数组分配
-                    byte[] ggReadBuf = new byte[regByteCount];
+                    byte[] regReadBuf = new byte[regByteCount];
                     for (int i = 0; i < regByteCount; i++)
                     {
                         // Data starts at offset 3, after address, function and count. The CRC
                         // bytes are not copied.
-                        ggReadBuf[i] = msgBuf[3 + i];
+                        regReadBuf[i] = msgBuf[3 + i];
                     }
-                    if (msgBuf[1] == 0x03) mMDRTU_EventCallback(3, ggReadBuf, regByteCount);
-                    else if (msgBuf[1] == 0x04) mMDRTU_EventCallback(4, ggReadBuf, regByteCount);
-                    else if (msgBuf[1] == 40) mMDRTU_EventCallback(40, ggReadBuf, regByteCount);
+                    if (msgBuf[1] == 0x03) mMDRTU_EventCallback(3, regReadBuf, regByteCount);
+                    else if (msgBuf[1] == 0x04) mMDRTU_EventCallback(4, regReadBuf, regByteCount);
+                    else if (msgBuf[1] == 40) mMDRTU_EventCallback(40, regReadBuf, regByteCount);
                     break;
                 case 0x05:
                 case 0x0F:
