@@ -4,7 +4,7 @@ using Xunit;
 
 namespace MODBUS_8AI {
     /// <summary>
-    /// One test a job, through VelnefenModbusLib and ComDeviceEnty, then the refusals they rest on.
+    /// Requests, reply checks and decoding of VelnefenModbusLib, the port settings of ComDeviceEnty, and the refusals.
     /// Frames follow the Modbus specification's examples for device 0x11.
     /// </summary>
     public class VelnefenModbusLibTests {
