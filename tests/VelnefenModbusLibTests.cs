@@ -4,7 +4,8 @@ using Xunit;
 
 namespace MODBUS_8AI {
     /// <summary>
-    /// Requests, reply checks and decoding of VelnefenModbusLib, the port settings of ComDeviceEnty, and the refusals.
+    /// Requests, reply checks and decoding of VelnefenModbusLib, the port settings of
+    /// ComDeviceEnty, and the refusals.
     /// Frames follow the Modbus specification's examples for device 0x11.
     /// </summary>
     public class VelnefenModbusLibTests {
